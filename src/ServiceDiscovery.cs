@@ -1,0 +1,104 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using Vanara.PInvoke;
+using Vanara.InteropServices;
+using static Vanara.PInvoke.DnsApi;
+using static Vanara.PInvoke.Ws2_32;
+
+namespace ServiceDiscovery
+{
+    public class ServiceDiscovery
+    {
+        private bool _abertise = false;
+        private DNS_SERVICE_CANCEL _regCancel;
+        private SafePDNS_SERVICE_INSTANCE _instance;
+
+        public bool IsAdvertise => _abertise;
+
+        /// <summary>
+        /// Only builds the native instance and does not announce it; Start must follow. Calling
+        /// again replaces the stored instance.
+        /// </summary>
+        public void Advertise(ServiceProfile serviceProfile)
+        {
+            _instance = DnsServiceConstructInstance(
+                serviceProfile.ServiceName,
+                serviceProfile.ServiceHost,
+                IntPtr.Zero,
+                IntPtr.Zero,
+                serviceProfile.ServicePort,
+                0,
+                0,
+                0,
+                null,
+                null);
+        }
+
+        /// <summary>
+        /// Runs when Windows completes a register or deregister request. The context pointer must
+        /// be the GCHandle of the waiting TaskCompletionSource, which releases the blocked caller;
+        /// Status is not inspected.
+        /// </summary>
+        public void RegisterCallback(uint Status, IntPtr pQueryContext, IntPtr pInstance)
+        {
+            (GCHandle.FromIntPtr(pQueryContext).Target  as TaskCompletionSource<bool>).SetResult(true);
+        }
+
+        public void Start()
+        {
+            var tcs = new TaskCompletionSource<bool>();
+            // Start needs an instance, so Advertise must have been called first.
+            if (_instance == null) throw new ArgumentNullException("Parameter is not initialized");
+            IntPtr ptr_tcs = GCHandle.ToIntPtr(GCHandle.Alloc(tcs));
+            DNS_SERVICE_REGISTER_REQUEST dNS_SERVICE_REGISTER_REQUEST = default;
+            dNS_SERVICE_REGISTER_REQUEST.Version                          = 1;
+            dNS_SERVICE_REGISTER_REQUEST.InterfaceIndex                   = 0;
+            dNS_SERVICE_REGISTER_REQUEST.pServiceInstance                 = (IntPtr)_instance;
+            dNS_SERVICE_REGISTER_REQUEST.pRegisterCompletionCallback      =  RegisterCallback;
+            dNS_SERVICE_REGISTER_REQUEST.pQueryContext                    = ptr_tcs;
+            dNS_SERVICE_REGISTER_REQUEST.hCredentials                     = HANDLE.NULL;
+            dNS_SERVICE_REGISTER_REQUEST.unicastEnabled                   = false;
+            // _regCancel is passed by reference so the call can fill it in for this request.
+            var result = DnsServiceRegister(ref dNS_SERVICE_REGISTER_REQUEST, ref _regCancel);
+            switch (result)
+            {
+                // Only this result waits for the callback and marks the service as advertised; any
+                // other result returns at once and leaves IsAdvertise unchanged.
+                case 9506:
+                    // Blocks the calling thread until RegisterCallback runs.
+                    tcs.Task.Wait();
+                    _abertise = true;
+                break;
+
+            }
+        }
+
+        public void Stop()
+        {
+            var tcs = new TaskCompletionSource<bool>();
+            if (_instance == null) throw new ArgumentNullException("Parameter is not initialized");
+            IntPtr ptr_tcs = GCHandle.ToIntPtr(GCHandle.Alloc(tcs));
+            DNS_SERVICE_REGISTER_REQUEST dNS_SERVICE_REGISTER_REQUEST = default;
+            dNS_SERVICE_REGISTER_REQUEST.Version = 1;
+            dNS_SERVICE_REGISTER_REQUEST.InterfaceIndex = 0;
+            dNS_SERVICE_REGISTER_REQUEST.pServiceInstance = (IntPtr)_instance;
+            dNS_SERVICE_REGISTER_REQUEST.pRegisterCompletionCallback = RegisterCallback;
+            dNS_SERVICE_REGISTER_REQUEST.pQueryContext = ptr_tcs;
+            dNS_SERVICE_REGISTER_REQUEST.hCredentials = HANDLE.NULL;
+            dNS_SERVICE_REGISTER_REQUEST.unicastEnabled = false;
+            // Sends the same instance that Start registered, so Advertise must not be called again
+            // in between.
+            var result = DnsServiceDeRegister(ref dNS_SERVICE_REGISTER_REQUEST, ref _regCancel);
+            switch (result)
+            {
+                case 9506:
+                    tcs.Task.Wait();
+                    _abertise = false;
+                    break;
+
+            }
+        }
+
+    }
+}
