@@ -13,6 +13,7 @@ namespace ServiceDiscovery
         private bool _abertise = false;
         private DNS_SERVICE_CANCEL _regCancel;
         private SafePDNS_SERVICE_INSTANCE _instance;
+        private DNS_SERVICE_REGISTER_COMPLETE _register_callback;
 
         public bool IsAdvertise => _abertise;
 
@@ -37,12 +38,12 @@ namespace ServiceDiscovery
 
         /// <summary>
         /// Runs when Windows completes a register or deregister request. The context pointer must
-        /// be the GCHandle of the waiting TaskCompletionSource, which releases the blocked caller;
-        /// Status is not inspected.
+        /// be the GCHandle of the waiting TaskCompletionSource, which releases the blocked caller
+        /// with whether Status reports success.
         /// </summary>
         public void RegisterCallback(uint Status, IntPtr pQueryContext, IntPtr pInstance)
         {
-            (GCHandle.FromIntPtr(pQueryContext).Target  as TaskCompletionSource<bool>).SetResult(true);
+            (GCHandle.FromIntPtr(pQueryContext).Target  as TaskCompletionSource<bool>).SetResult(Status == 0);
         }
 
         public void Start()
@@ -55,7 +56,7 @@ namespace ServiceDiscovery
             dNS_SERVICE_REGISTER_REQUEST.Version                          = 1;
             dNS_SERVICE_REGISTER_REQUEST.InterfaceIndex                   = 0;
             dNS_SERVICE_REGISTER_REQUEST.pServiceInstance                 = (IntPtr)_instance;
-            dNS_SERVICE_REGISTER_REQUEST.pRegisterCompletionCallback      =  RegisterCallback;
+            dNS_SERVICE_REGISTER_REQUEST.pRegisterCompletionCallback      = _register_callback ??= RegisterCallback;
             dNS_SERVICE_REGISTER_REQUEST.pQueryContext                    = ptr_tcs;
             dNS_SERVICE_REGISTER_REQUEST.hCredentials                     = HANDLE.NULL;
             dNS_SERVICE_REGISTER_REQUEST.unicastEnabled                   = false;
@@ -63,15 +64,16 @@ namespace ServiceDiscovery
             var result = DnsServiceRegister(ref dNS_SERVICE_REGISTER_REQUEST, ref _regCancel);
             switch (result)
             {
-                // Only this result waits for the callback and marks the service as advertised; any
-                // other result returns at once and leaves IsAdvertise unchanged.
+                // Only this result waits for the callback, which marks the service as advertised if it
+                // reports success; any other result returns at once and leaves IsAdvertise unchanged.
                 case 9506:
                     // Blocks the calling thread until RegisterCallback runs.
                     tcs.Task.Wait();
-                    _abertise = true;
+                    _abertise |= tcs.Task.Result;
                 break;
 
             }
+            GCHandle.FromIntPtr(ptr_tcs).Free();
         }
 
         public void Stop()
@@ -83,7 +85,7 @@ namespace ServiceDiscovery
             dNS_SERVICE_REGISTER_REQUEST.Version = 1;
             dNS_SERVICE_REGISTER_REQUEST.InterfaceIndex = 0;
             dNS_SERVICE_REGISTER_REQUEST.pServiceInstance = (IntPtr)_instance;
-            dNS_SERVICE_REGISTER_REQUEST.pRegisterCompletionCallback = RegisterCallback;
+            dNS_SERVICE_REGISTER_REQUEST.pRegisterCompletionCallback = _register_callback ??= RegisterCallback;
             dNS_SERVICE_REGISTER_REQUEST.pQueryContext = ptr_tcs;
             dNS_SERVICE_REGISTER_REQUEST.hCredentials = HANDLE.NULL;
             dNS_SERVICE_REGISTER_REQUEST.unicastEnabled = false;
@@ -94,10 +96,11 @@ namespace ServiceDiscovery
             {
                 case 9506:
                     tcs.Task.Wait();
-                    _abertise = false;
+                    _abertise &= !tcs.Task.Result;
                     break;
 
             }
+            GCHandle.FromIntPtr(ptr_tcs).Free();
         }
 
     }
