@@ -10,12 +10,12 @@ namespace ServiceDiscovery
 {
     public class ServiceDiscovery
     {
-        private bool _abertise = false;
+        private bool _advertise = false;
         private DNS_SERVICE_CANCEL _regCancel;
         private SafePDNS_SERVICE_INSTANCE _instance;
         private DNS_SERVICE_REGISTER_COMPLETE _register_callback;
 
-        public bool IsAdvertise => _abertise;
+        public bool IsAdvertise => _advertise;
 
         /// <summary>
         /// Only builds the native instance and does not announce it; Start must follow. Calling
@@ -69,7 +69,7 @@ namespace ServiceDiscovery
                 case 9506:
                     // Blocks the calling thread until RegisterCallback runs.
                     tcs.Task.Wait();
-                    _abertise |= tcs.Task.Result;
+                    _advertise |= tcs.Task.Result;
                 break;
 
             }
@@ -96,7 +96,7 @@ namespace ServiceDiscovery
             {
                 case 9506:
                     tcs.Task.Wait();
-                    _abertise &= !tcs.Task.Result;
+                    _advertise &= !tcs.Task.Result;
                     break;
 
             }
