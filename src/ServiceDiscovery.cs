@@ -52,16 +52,16 @@ namespace ServiceDiscovery
             // Start needs an instance, so Advertise must have been called first.
             if (_instance == null) throw new ArgumentNullException("Parameter is not initialized");
             IntPtr ptr_tcs = GCHandle.ToIntPtr(GCHandle.Alloc(tcs));
-            DNS_SERVICE_REGISTER_REQUEST dNS_SERVICE_REGISTER_REQUEST = default;
-            dNS_SERVICE_REGISTER_REQUEST.Version                          = 1;
-            dNS_SERVICE_REGISTER_REQUEST.InterfaceIndex                   = 0;
-            dNS_SERVICE_REGISTER_REQUEST.pServiceInstance                 = (IntPtr)_instance;
-            dNS_SERVICE_REGISTER_REQUEST.pRegisterCompletionCallback      = _register_callback ??= RegisterCallback;
-            dNS_SERVICE_REGISTER_REQUEST.pQueryContext                    = ptr_tcs;
-            dNS_SERVICE_REGISTER_REQUEST.hCredentials                     = HANDLE.NULL;
-            dNS_SERVICE_REGISTER_REQUEST.unicastEnabled                   = false;
+            DNS_SERVICE_REGISTER_REQUEST request = default;
+            request.Version                          = 1;
+            request.InterfaceIndex                   = 0;
+            request.pServiceInstance                 = (IntPtr)_instance;
+            request.pRegisterCompletionCallback      = _register_callback ??= RegisterCallback;
+            request.pQueryContext                    = ptr_tcs;
+            request.hCredentials                     = HANDLE.NULL;
+            request.unicastEnabled                   = false;
             // _regCancel is passed by reference so the call can fill it in for this request.
-            var result = DnsServiceRegister(ref dNS_SERVICE_REGISTER_REQUEST, ref _regCancel);
+            var result = DnsServiceRegister(ref request, ref _regCancel);
             switch (result)
             {
                 // Only this result waits for the callback, which marks the service as advertised if it
@@ -81,17 +81,17 @@ namespace ServiceDiscovery
             var tcs = new TaskCompletionSource<bool>();
             if (_instance == null) throw new ArgumentNullException("Parameter is not initialized");
             IntPtr ptr_tcs = GCHandle.ToIntPtr(GCHandle.Alloc(tcs));
-            DNS_SERVICE_REGISTER_REQUEST dNS_SERVICE_REGISTER_REQUEST = default;
-            dNS_SERVICE_REGISTER_REQUEST.Version = 1;
-            dNS_SERVICE_REGISTER_REQUEST.InterfaceIndex = 0;
-            dNS_SERVICE_REGISTER_REQUEST.pServiceInstance = (IntPtr)_instance;
-            dNS_SERVICE_REGISTER_REQUEST.pRegisterCompletionCallback = _register_callback ??= RegisterCallback;
-            dNS_SERVICE_REGISTER_REQUEST.pQueryContext = ptr_tcs;
-            dNS_SERVICE_REGISTER_REQUEST.hCredentials = HANDLE.NULL;
-            dNS_SERVICE_REGISTER_REQUEST.unicastEnabled = false;
+            DNS_SERVICE_REGISTER_REQUEST request = default;
+            request.Version = 1;
+            request.InterfaceIndex = 0;
+            request.pServiceInstance = (IntPtr)_instance;
+            request.pRegisterCompletionCallback = _register_callback ??= RegisterCallback;
+            request.pQueryContext = ptr_tcs;
+            request.hCredentials = HANDLE.NULL;
+            request.unicastEnabled = false;
             // Sends the same instance that Start registered, so Advertise must not be called again
             // in between.
-            var result = DnsServiceDeRegister(ref dNS_SERVICE_REGISTER_REQUEST, ref _regCancel);
+            var result = DnsServiceDeRegister(ref request, ref _regCancel);
             switch (result)
             {
                 case 9506:
