@@ -43,7 +43,7 @@ namespace ServiceDiscovery
         /// </summary>
         public void RegisterCallback(uint Status, IntPtr pQueryContext, IntPtr pInstance)
         {
-            (GCHandle.FromIntPtr(pQueryContext).Target  as TaskCompletionSource<bool>).SetResult(Status == 0);
+            (GCHandle.FromIntPtr(pQueryContext).Target  as TaskCompletionSource<bool>).SetResult(Status == Win32Error.ERROR_SUCCESS);
         }
 
         public void Start()
@@ -66,7 +66,7 @@ namespace ServiceDiscovery
             {
                 // Only this result waits for the callback, which marks the service as advertised if it
                 // reports success; any other result returns at once and leaves IsAdvertise unchanged.
-                case 9506:
+                case Win32Error.DNS_REQUEST_PENDING:
                     // Blocks the calling thread until RegisterCallback runs.
                     tcs.Task.Wait();
                     _advertise |= tcs.Task.Result;
@@ -94,7 +94,7 @@ namespace ServiceDiscovery
             var result = DnsServiceDeRegister(ref request, ref _regCancel);
             switch (result)
             {
-                case 9506:
+                case Win32Error.DNS_REQUEST_PENDING:
                     tcs.Task.Wait();
                     _advertise &= !tcs.Task.Result;
                     break;
